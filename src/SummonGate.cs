@@ -1,0 +1,26 @@
+using HarmonyLib;
+
+namespace CupheadArsenal;
+
+// The summon super is refused while the helper is already out, outside a level,
+// on the blocked level, and for the helper's own player slot.
+public static class SummonGate
+{
+	private const Super Summon = (Super)1700000203;
+	private const Levels ChaliceLevel = (Levels)1573044456;
+
+	// The helper's slot sits just past PlayerOne and PlayerTwo.
+	private const PlayerId HelperId = (PlayerId)2;
+
+	/// <summary>
+	/// Returns true when the summon super must be refused; any other super is never blocked,
+	/// whatever the level or slot.
+	/// </summary>
+	public static bool Blocked(LevelPlayerController p, Super super)
+	{
+		return super == Summon &&
+			(Helper.Alive || Level.Current == null
+				|| Level.Current.CurrentLevel == ChaliceLevel
+				|| p.id == HelperId);
+	}
+}
