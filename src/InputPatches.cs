@@ -76,3 +76,65 @@ namespace CupheadArsenal
         }
     }
 }
+
+namespace CupheadArsenal
+{
+    /// <summary>
+    /// Answers the Rewired player's reads from a source of ours: a source mapped to that player
+    /// first, then, in the test profile, the scripted VirtualInput for the human players. A null
+    /// answer leaves the read to Rewired.
+    /// </summary>
+    public static class InputPatches
+    {
+        public static readonly Dictionary<Rewired.Player, IInputSource> Sources = new Dictionary<Rewired.Player, IInputSource>();
+
+        private static bool Answer<T>(T? value, ref T result) where T : struct
+        {
+            if (value == null) return true;
+            result = value.Value;
+            return false;
+        }
+
+        private static IInputSource Source(Rewired.Player p)
+            => Sources.TryGetValue(p, out var s) ? s : null;
+
+        // The partner's input is never a human's, so scripted input leaves her alone.
+        private static bool Scripted(Rewired.Player p)
+            => Plugin.TestCommands && !ReferenceEquals(p, Helper.Input);
+
+        [HarmonyPatch(typeof(Rewired.Player), nameof(Rewired.Player.GetButton))]
+        private static class ButtonPatch
+        {
+            static bool Prefix(Rewired.Player __instance, int actionId, ref bool __result)
+                => Answer(Source(__instance)?.Button(actionId) ?? (Scripted(__instance) ? VirtualInput.GetButton(actionId) : null), ref __result);
+        }
+
+        [HarmonyPatch(typeof(Rewired.Player), nameof(Rewired.Player.GetButtonDown))]
+        private static class ButtonDownPatch
+        {
+            static bool Prefix(Rewired.Player __instance, int actionId, ref bool __result)
+                => Answer(Source(__instance)?.ButtonDown(actionId) ?? (Scripted(__instance) ? VirtualInput.GetButtonDown(actionId) : null), ref __result);
+        }
+
+        [HarmonyPatch(typeof(Rewired.Player), nameof(Rewired.Player.GetButtonUp))]
+        private static class ButtonUpPatch
+        {
+            static bool Prefix(Rewired.Player __instance, int actionId, ref bool __result)
+                => Answer(Source(__instance)?.ButtonUp(actionId) ?? (Scripted(__instance) ? VirtualInput.GetButtonUp(actionId) : null), ref __result);
+        }
+
+        [HarmonyPatch(typeof(Rewired.Player), nameof(Rewired.Player.GetAxis))]
+        private static class AxisPatch
+        {
+            static bool Prefix(Rewired.Player __instance, int actionId, ref float __result)
+                => Answer(Source(__instance)?.Axis(actionId) ?? (Scripted(__instance) ? VirtualInput.GetAxis(actionId) : null), ref __result);
+        }
+
+        [HarmonyPatch(typeof(Rewired.Player), nameof(Rewired.Player.GetAnyButtonDown))]
+        private static class AnyButtonPatch
+        {
+            static bool Prefix(Rewired.Player __instance, ref bool __result)
+                => Answer(Scripted(__instance) && VirtualInput.AnyPressed ? true : (bool?)null, ref __result);
+        }
+    }
+}

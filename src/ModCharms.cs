@@ -120,9 +120,10 @@ internal static class BerserkerPatch
 	{
 		__state = -1f;
 		float bonus;
-		// Damage owned by PlayerId.Any gets a fixed 0.6 factor instead of a charm bonus.
-		if (__instance.PlayerId == PlayerId.Any)
-			bonus = 0.6f;
+		// Damage owned by PlayerId.Any or by the partner gets her damage scale instead of a charm
+		// bonus.
+		if (__instance.PlayerId == PlayerId.Any || __instance.PlayerId == Helper.Id)
+			bonus = Helper.DamageScale;
 		else if (__instance.PlayerId == PlayerId.PlayerOne || __instance.PlayerId == PlayerId.PlayerTwo)
 		{
 			AbstractPlayerController player;

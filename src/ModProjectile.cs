@@ -22,12 +22,15 @@ namespace CupheadArsenal
         protected override float DestroyLifetime { get { return MaxLifetime; } }
         protected override bool DestroyedAfterLeavingScreen { get { return KillOffscreen; } }
 
+        /// <summary>Hit circle used when a caller gives no radius.</summary>
+        public const float DefaultRadius = 30f;
+
         /// <summary>
         /// Creates a projectile from scratch: sprite, kinematic body, and a
         /// trigger collider (radius &gt; 0 for a circle, else boxSize).
         /// </summary>
         public static T Spawn<T>(string sheet, Vector2 pos, float rotation, Vector3 scale,
-                                 float radius, Vector2 boxSize = default) where T : ModProjectile
+                                 float radius = DefaultRadius, Vector2 boxSize = default, int? orderInLayer = null) where T : ModProjectile
         {
             var go = new GameObject(typeof(T).Name);
             // While inactive, added components don't run Awake, so the collider, body and sheet
@@ -42,7 +45,7 @@ namespace CupheadArsenal
 
             var sr = go.AddComponent<SpriteRenderer>();
             sr.sortingLayerName = ModWeapon.SortingLayer;
-            sr.sortingOrder = ModWeapon.SortingOrder;
+            sr.sortingOrder = orderInLayer ?? ModWeapon.SortingOrder;
 
             var rb = go.AddComponent<Rigidbody2D>();
             // Kinematic with no gravity: subclasses move the transform themselves.

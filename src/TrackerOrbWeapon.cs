@@ -8,7 +8,7 @@ namespace CupheadArsenal
     public class TrackerOrbWeapon : ModWeapon
     {
         protected override bool rapidFire { get { return true; } }
-        protected override float rapidFireRate { get { return FireRate; } }
+        protected override float rapidFireRate { get { return 1f / FireRate; } }
 
         /// <summary>
         /// Shots per second; 2.5 gives one orb every 0.4s.
