@@ -15,6 +15,7 @@ public static class Host
 {
     public static readonly List<string> Log = new List<string>();
     public static bool DriverAtStart;
+    public static string[] StartLog;
     private static bool started;
 
     public static void Start()
@@ -32,6 +33,7 @@ public static class Host
         foreach (System.Type t in typeof(Plugin).Assembly.GetTypes().Where(t => t.IsDefined(typeof(BepInPlugin), false)))
             manager.AddComponent(t);
         DriverAtStart = Object.FindObjectsOfType<TestDriver>().Length == 1;
+        StartLog = Log.ToArray();
     }
 
     /// <summary>Player one's loadout in the save, then a level opened and a frame run.</summary>
