@@ -60,7 +60,7 @@ public class WinScreen : MonoBehaviour
 		parriesTicker = Ticker("Parries", "ResultsMenuParry", 2);
 		superMeterTicker = Ticker("SuperMeter", "ResultsMenuSuperMeter", 3);
 		difficultyTicker = Ticker("Difficulty", "ResultsMenuDifficulty", 4);
-		spiritStockLabelLocalizationHelper = Label("SpiritStockLabel", "ResultsMenuSpiritStock", new Vector2(0f, -Spacing * 5f));
+		spiritStockLabelLocalizationHelper = Label("SpiritStockLabel", "ResultsMenuSpiritStock", new Vector2(0f, Spacing));
 		continuePrompt = Label("ContinuePrompt", "ResultsMenuContinue", new Vector2(0f, -Spacing * 7f)).gameObject;
 		continuePrompt.SetActive(false);
 		StartCoroutine(Count());
