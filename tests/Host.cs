@@ -36,9 +36,12 @@ public static class Host
         StartLog = Log.ToArray();
     }
 
-    /// <summary>Player one's loadout in the save, then a level opened and a frame run.</summary>
+    /// <summary>Player one's loadout in the save (owned, as equipping needs), then a level opened and a frame run.</summary>
     public static LevelPlayerController Level(Weapon weapon = Weapon.level_weapon_peashot, Charm charm = Charm.None, Super super = Super.None)
     {
+        PlayerData.Data.Gift(PlayerId.PlayerOne, weapon);
+        if (charm != Charm.None) PlayerData.Data.Gift(PlayerId.PlayerOne, charm);
+        if (super != Super.None) PlayerData.Data.Gift(PlayerId.PlayerOne, super);
         var lo = PlayerData.Data.Loadouts.GetPlayerLoadout(PlayerId.PlayerOne);
         lo.primaryWeapon = weapon;
         lo.charm = charm;
