@@ -1,8 +1,8 @@
 // Plain stand-in for the game's DLCManager: whether the DLC is available, asked of the store.
 public static class DLCManager
 {
-	// What the store reports; owned unless a host says otherwise.
-	public static bool Owned = true;
+	// What the store reports: a store stand-in answers unpaid; only a test's own call sets it.
+	public static bool Owned;
 
 	public static bool DLCEnabled()
 	{

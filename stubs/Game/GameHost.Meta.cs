@@ -14,7 +14,7 @@ public static partial class GameHost
 	{
 		PlayerData.ResetInMemory();
 		Localization.Reset();
-		DLCManager.Owned = true;
+		DLCManager.Owned = false;
 		Dialoguer.Reset();
 		MetaArt.Reset();
 		ShopScene.ResetStatics();
