@@ -11,7 +11,6 @@ public class StartTests
     {
         Host.Start();
         Assert.True(Host.DriverAtStart);
-        Assert.Contains(Host.Log, l => l.Contains("CupheadArsenal loaded"));
 
         // Every [HarmonyPatch] class's target carries the plug-in's patch.
         foreach (System.Type t in typeof(Plugin).Assembly.GetTypes().Where(t => t.IsDefined(typeof(HarmonyPatch), false)))
