@@ -8,18 +8,12 @@ public class CharmTests
     const Charm Vampire = (Charm)1700000101, Berserker = (Charm)1700000102, Wild = (Charm)1700000103,
         Horseshoe = (Charm)1700000104, Devil = (Charm)1700000105;
 
-    // The charm is bought first: the side save keeps a mod charm equipped only while it is owned.
-    static LevelPlayerController Level(Weapon weapon = Weapon.level_weapon_peashot, Charm charm = Charm.None)
-    {
-        if (charm != Charm.None) PlayerData.Data.Gift(PlayerId.PlayerOne, charm);
-        return Host.Level(weapon, charm);
-    }
 
     // One peashot (4 damage) at the enemy with the player at the health given; the damage it dealt.
     static float Shot(Charm charm, int health)
     {
         Host.Start();
-        var p = Level(charm: charm);
+        var p = Host.Level(charm: charm);
         p.stats.SetHealth(health);
         Host.Hold(3, 0.02f);
         Engine.RunSeconds(1f);
@@ -35,7 +29,7 @@ public class CharmTests
     public void VampireHealsAHeartPer200DamageNeverAboveMax()
     {
         Host.Start();
-        var p = Level(charm: Vampire);
+        var p = Host.Level(charm: Vampire);
         p.stats.SetHealth(2);
         GameHost.Press(PlayerId.PlayerOne, 3);
         while (Host.Damage < 200f)
@@ -52,7 +46,7 @@ public class CharmTests
     public void VampireCountCarriesOverAndResetsWhenALevelStarts()
     {
         Host.Start();
-        var s = Level(charm: Vampire).stats;
+        var s = Host.Level(charm: Vampire).stats;
         s.SetHealth(1);
         s.OnDealDamage(150f, null);
         Assert.Equal(1, s.Health);
@@ -61,7 +55,7 @@ public class CharmTests
         s.OnDealDamage(190f, null);  // the 10 carried makes it 200
         Assert.Equal(3, s.Health);
         s.OnDealDamage(150f, null);
-        s = Level(charm: Vampire).stats;
+        s = Host.Level(charm: Vampire).stats;
         s.SetHealth(1);
         s.OnDealDamage(150f, null);  // the 150 before the new level is gone
         Assert.Equal(1, s.Health);
@@ -90,7 +84,7 @@ public class CharmTests
     {
         Host.Start();
         Random.InitState(4);
-        var s = Level(charm: Horseshoe).stats;
+        var s = Host.Level(charm: Horseshoe).stats;
         int doubled = 0;
         for (int i = 0; i < 400; i++)
         {
@@ -117,7 +111,7 @@ public class CharmTests
             foreach (Charm charm in new[] { Wild, Charm.None })
             {
                 Host.Start();
-                var s = Level(w, charm).stats;
+                var s = Host.Level(w, charm).stats;
                 GameHost.Parry(PlayerId.PlayerOne);
                 // At the top of a jump: from the ground the tornado's 240-high box touches the
                 // floor and dies in its first step.
