@@ -13,13 +13,11 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = System.Version.TryParse(Version, out var v) ? v : new Version(0, 0);
         }
     }
 

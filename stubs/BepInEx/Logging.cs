@@ -3,7 +3,7 @@ using System;
 
 namespace BepInEx.Logging
 {
-    internal enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32 }
+    internal enum LogLevel { None = 0, Error = 2, Info = 16 }
 
     public class ManualLogSource
     {
@@ -21,9 +21,6 @@ namespace BepInEx.Logging
         }
 
         public void LogError(object data) => Log(LogLevel.Error, data);
-        public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 }

@@ -19,11 +19,6 @@ public class DamageDealer
 
         public DamageTypesManager() { }
 
-        public void SetAll(bool value)
-        {
-            Player = Enemies = Other = value;
-        }
-
         public void PlayerProjectileDefault()
         {
             Player = false;
@@ -44,8 +39,6 @@ public class DamageDealer
 
     public PlayerId PlayerId { get; set; } = PlayerId.None;
     public float DamageMultiplier { get; set; } = 1f;
-    public float DamageRate => damageRate;
-    public float Damage => damage;
 
     public event OnDealDamageHandler OnDealDamage;
 
@@ -62,7 +55,6 @@ public class DamageDealer
     }
 
     public void SetDamage(float damage) { this.damage = damage; }
-    public void SetRate(float damageRate) { this.damageRate = damageRate; }
 
     // A player's own attacks never hurt players.
     private bool OwnedByPlayer => PlayerId != PlayerId.None;
@@ -124,7 +116,7 @@ public class DamageDealer
 
 public class DamageReceiver : MonoBehaviour
 {
-    public enum Type { Enemy, Player, Other }
+    public enum Type { Enemy, Player }
 
     public Type type = Type.Enemy;
 

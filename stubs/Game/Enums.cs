@@ -75,14 +75,12 @@ public enum Scenes
     scene_map_world_4,
     scene_level,
     scene_shop,
-    scene_win,
 }
 
 public enum ItemType
 {
     Weapon,
     Charm,
-    Super,
 }
 
 public enum CollisionPhase

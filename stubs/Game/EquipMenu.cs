@@ -46,14 +46,10 @@ public class MapEquipUICardBackSelectIcon : AbstractMapCardIcon
 {
 	public int Index { get; set; }
 	public MapEquipUICardBackSelectIcon up, down, left, right;
-	public string title;
-	public bool locked;
 
 	public void SetItem(string iconPath, string title, bool locked)
 	{
 		SetIcons(iconPath);
-		this.title = title;
-		this.locked = locked;
 		if (image != null) image.color = locked ? new Color(0.4f, 0.4f, 0.4f, 1f) : Color.white;
 	}
 }
@@ -90,8 +86,6 @@ public class MapEquipUICardBackSelect : MonoBehaviour
 	private MapEquipUICard.Slot slot;
 	// The localization key stem of each selected icon's item ("level_weapon_peashot").
 	private string[] itemKeys = new string[0];
-
-	public MapEquipUICard.Slot CurrentSlot => slot;
 	public int Index => index;
 
 	private void Awake()
@@ -251,9 +245,6 @@ public class MapEquipUICardBackSelect : MonoBehaviour
 		if (exText != null) exText.text = Localization.Translate(key + "_subtext").text;
 		if (descriptionText != null) descriptionText.text = Localization.Translate(key + "_description").text;
 	}
-
-	// The selected item's localization key stem.
-	public string SelectedKey => selectedIcons != null && index < itemKeys.Length ? itemKeys[index] : null;
 }
 
 public class MapEquipUICard : MonoBehaviour

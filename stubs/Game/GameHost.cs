@@ -1,5 +1,5 @@
 // Plain stand-in-only entry points for a host or test driving the game: reset the world, open a
-// level (the arena, its enemy, HUD and players), press the pads, cause a parry or a revive.
+// level (the arena, its enemy, HUD and players), press the pads, cause a parry.
 // Tags the arena uses: "Ground", "Wall", "Ceiling", "Enemy", "Player".
 using System.Collections.Generic;
 using UnityEngine;
@@ -125,18 +125,6 @@ public static partial class GameHost
         if (p != null) p.Release(action);
     }
 
-    public static void ReleaseAll(PlayerId player)
-    {
-        Rewired.Player p = PlayerManager.GetPlayerInput(player);
-        if (p != null) p.ReleaseAll();
-    }
-
-    public static void SetAxis(PlayerId player, int axis, float value)
-    {
-        Rewired.Player p = PlayerManager.GetPlayerInput(player);
-        if (p != null) p.SetAxis(axis, value);
-    }
-
     // ---- what the game's own flow would cause ----
 
     // The player parries a pink object.
@@ -144,12 +132,5 @@ public static partial class GameHost
     {
         AbstractPlayerController p = PlayerManager.GetPlayer(player);
         if (p != null && p.stats != null) p.stats.SuperChangedFromParry(1f);
-    }
-
-    // A downed player is brought back (in the game, by a partner parrying the ghost).
-    public static void Revive(PlayerId player)
-    {
-        var p = PlayerManager.GetPlayer(player) as LevelPlayerController;
-        if (p != null) p.OnRevive(p.transform.position);
     }
 }

@@ -65,10 +65,8 @@ public class LevelHUDPlayer : MonoBehaviour
     private Text health;
     private LevelHUDWeapon weapon;
     private LevelHUDPlayerSuper super;
-    private bool isPlayerTwo;
 
     public LevelPlayerController Player => player;
-    public bool IsPlayerTwo => isPlayerTwo;
 
     internal static LevelHUDPlayer BuildTemplate(Transform parent)
     {
@@ -121,7 +119,6 @@ public class LevelHUDPlayer : MonoBehaviour
     // Player two's card sits to the right of player one's.
     private void SetupPlayerTwo()
     {
-        isPlayerTwo = true;
         ((RectTransform)transform).anchoredPosition = PlayerTwoPosition;
     }
 

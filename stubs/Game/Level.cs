@@ -41,7 +41,6 @@ public class Level : MonoBehaviour
     public bool Started { get; private set; }
     public bool Ending { get; protected set; }
     public bool Won { get; private set; }
-    public bool Lost { get; private set; }
 
     // The arena: walls at Left and Right, the floor's top at Ground, the ceiling's bottom at Ceiling.
     public float Left { get; set; } = -640f;
@@ -115,7 +114,6 @@ public class Level : MonoBehaviour
             if (p != null && !p.IsDead) return;
         }
         Ending = true;
-        Lost = true;
         AudioManager.Play("level_lose");
     }
 

@@ -15,12 +15,10 @@ public class Localization
 		Korean, Russian, Polish, PortugueseBrazil, Japanese, SimplifiedChinese,
 	}
 
-	public enum Categories { Default, Noun, Title }
+	public enum Categories { Default }
 
 	public class CategoryLanguageFont
 	{
-		public string fontName;
-		public float fontSize;
 	}
 
 	public struct Translation
@@ -142,7 +140,6 @@ public class TranslationElement
 {
 	public string key;
 	public int id;
-	public int depth;
 	public bool enabled = true;
 	public Localization.Categories category;
 	public Localization.Translation[] translations;
@@ -152,7 +149,6 @@ public class TranslationElement
 	public TranslationElement(string key, int depth, int id)
 	{
 		this.key = key;
-		this.depth = depth;
 		this.id = id;
 	}
 

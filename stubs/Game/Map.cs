@@ -100,8 +100,6 @@ public class MapLayerChanger : MonoBehaviour
 	[SerializeField]
 	private int sortingOrder;
 
-	public int SortingOrder => sortingOrder;
-
 	public static MapLayerChanger Create(Transform parent, string name, int order, Vector2 at)
 	{
 		var go = new GameObject(name);
@@ -250,14 +248,12 @@ public class MapBasicStartUI : MonoBehaviour
 public abstract class AbstractMapLevelDependentEntity : MonoBehaviour
 {
 	public Levels level;
-	public bool conditionMet;
 
 	protected virtual void Start()
 	{
 		Map map = Map.Current;
 		if (map != null && map.cameFromLevel && map.cameFromWin && map.cameFrom == level && ValidateCondition())
 		{
-			conditionMet = true;
 			OnConditionMet();
 		}
 	}

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public static class MenuAction
 {
-	public const int Accept = 13, Cancel = 14, Equip = 15, Up = 16, Left = 18, Down = 19, Right = 20;
+	public const int Accept = 13, Cancel = 14, Left = 18, Right = 20;
 }
 
 public class MenuInput

@@ -36,7 +36,7 @@ public class AnimatedUISprite : MonoBehaviour
 
 public class MapEventNotification : MonoBehaviour
 {
-	public enum Type { Super, Coin, SoulContract }
+	public enum Type { Super, Coin }
 
 	public static MapEventNotification Current { get; private set; }
 

@@ -49,19 +49,10 @@ public class PlayerData
 	private static PlayerData[] _saveFiles;
 	private static int _CurrentSaveFileIndex;
 
-	public static int CurrentSaveFileIndex
-	{
-		get { return _CurrentSaveFileIndex; }
-		set { _CurrentSaveFileIndex = value; }
-	}
-
 	public static PlayerData Data
 	{
 		get { return _saveFiles[_CurrentSaveFileIndex]; }
 	}
-
-	// True once every slot has been read back from disk.
-	public static bool Initialized { get; private set; }
 
 	private static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 
@@ -91,7 +82,6 @@ public class PlayerData
 		for (int i = 0; i < SlotCount; i++)
 			_saveFiles[i] = new PlayerData();
 		_CurrentSaveFileIndex = 0;
-		Initialized = false;
 	}
 
 	// Reads every slot back (a missing or unreadable file gives an empty slot), then reports the
@@ -124,7 +114,6 @@ public class PlayerData
 
 	private static void OnLoaded()
 	{
-		Initialized = true;
 	}
 
 	public static void Save(int fileIndex)
@@ -137,11 +126,6 @@ public class PlayerData
 	{
 		for (int i = 0; i < _saveFiles.Length; i++)
 			Write(i);
-	}
-
-	public static void SaveCurrentFile()
-	{
-		Save(_CurrentSaveFileIndex);
 	}
 
 	private static void Write(int slot)

@@ -1,6 +1,6 @@
 // Plain stand-in for the game's players: the controller made by Create (stats, weapons, motor,
 // animation, hitbox, death burst), its pad read each fixed step from PlayerManager, walking,
-// jumping, ducking, dashing and aiming, hurt by enemy shots, death, revive and joining a level.
+// jumping, ducking, dashing and aiming, hurt by enemy shots, death and joining a level.
 using System;
 using UnityEngine;
 
@@ -8,15 +8,13 @@ using UnityEngine;
 public static partial class PadAction
 {
     public const int MoveX = 0, MoveY = 1, Jump = 2, Shoot = 3, Super = 4, Switch = 5, Lock = 6, Dash = 7, Pause = 8;
-    // Menu buttons.
-    public const int Accept = 13, Cancel = 14, Equip = 15, Up = 16, Left = 18, Down = 19, Right = 20;
 }
 
 // One fixed step's reading of a player's pad.
 public struct PadState
 {
     public float x, y;
-    public bool jump, jumpDown, shoot, shootDown, superDown, switchDown, lockHeld, dashDown, pauseDown;
+    public bool jump, jumpDown, shoot, superDown, switchDown, lockHeld, dashDown, pauseDown;
 
     public static PadState Read(Rewired.Player p)
     {
@@ -27,7 +25,6 @@ public struct PadState
         s.jump = p.GetButton(PadAction.Jump);
         s.jumpDown = p.GetButtonDown(PadAction.Jump);
         s.shoot = p.GetButton(PadAction.Shoot);
-        s.shootDown = p.GetButtonDown(PadAction.Shoot);
         s.superDown = p.GetButtonDown(PadAction.Super);
         s.switchDown = p.GetButtonDown(PadAction.Switch);
         s.lockHeld = p.GetButton(PadAction.Lock);
@@ -210,18 +207,6 @@ public class LevelPlayerController : AbstractPlayerController
     {
         Vibrator.StopVibrating(id);
     }
-
-    // Back in play with the heart the revive gives.
-    public void OnRevive(Vector3 pos)
-    {
-        if (!IsDead) return;
-        IsDead = false;
-        transform.position = pos;
-        stats.OnPreRevive();
-        if (animationController.spriteRenderer != null) animationController.spriteRenderer.enabled = true;
-        hitbox.enabled = true;
-        motor.Land();
-    }
 }
 
 // Moves a level player from its pad: walk, jump (shorter when let go early), duck, dash, and the
@@ -247,14 +232,6 @@ public class LevelPlayerMotor : MonoBehaviour
     private bool airDashUsed;
 
     private float Floor => Level.Current != null ? Level.Current.Ground : float.NegativeInfinity;
-
-    internal void Land()
-    {
-        velocity = Vector2.zero;
-        Dashing = false;
-        Vector3 p = transform.position;
-        if (p.y <= Floor + 0.01f) Grounded = true;
-    }
 
     internal void Step(PadState pad, float dt)
     {
@@ -344,8 +321,6 @@ public class PlanePlayerController : AbstractPlayerController
 
 public class PlanePlayerAnimationController : MonoBehaviour
 {
-    public SpriteRenderer spriteRenderer;
-
     public int HealerCharmFlashes { get; private set; }
 
     public void OnHealerCharm() { HealerCharmFlashes++; }
@@ -409,8 +384,6 @@ public class LevelPlayerDeathEffect : MonoBehaviour
     private SpriteRenderer mugman;
     private SpriteRenderer chalice;
 
-    public bool grounded;
-
     internal static LevelPlayerDeathEffect BuildPrefab(Transform parent)
     {
         var go = new GameObject("DeathExplosion");
@@ -434,7 +407,6 @@ public class LevelPlayerDeathEffect : MonoBehaviour
     {
         transform.SetParent(null, false);
         transform.position = pos;
-        grounded = isGrounded;
         AbstractPlayerController p = PlayerManager.GetPlayer(playerId);
         string who = PlayerDeathEffect.CharacterOf(playerId, p != null && p.stats != null && p.stats.isChalice);
         if (cuphead != null) cuphead.enabled = who == "cuphead";

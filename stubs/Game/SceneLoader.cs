@@ -28,12 +28,4 @@ public static class SceneLoader
 		else
 			GameHost.OpenLevel(level, mode);
 	}
-
-	public static void LoadScene(Scenes scene)
-	{
-		if (scene == Scenes.scene_shop)
-			GameHost.OpenShop();
-		else
-			GameHost.OpenMap(scene);
-	}
 }

@@ -128,7 +128,6 @@ public class ShopScenePlayer : MonoBehaviour
 	private int index;
 
 	public List<ShopSceneItem> Items => items;
-	public int Index => index;
 
 	// Lays the weapons, then the charms, out on the table; DLC items only with the DLC.
 	private void Awake()

@@ -96,8 +96,6 @@ public class LevelPlayerWeaponManager : MonoBehaviour
             AbstractLevelWeapon w;
             return weapons != null && weapons.TryGetValue(weapon, out w) && w != null ? w : null;
         }
-
-        public IEnumerable<Weapon> Ids => weapons != null ? weapons.Keys : (IEnumerable<Weapon>)new Weapon[0];
     }
 
     // Whether an EX can start, and the one under way.
@@ -124,7 +122,6 @@ public class LevelPlayerWeaponManager : MonoBehaviour
     public bool IsShooting { get; private set; }
     public AbstractLevelWeapon CurrentWeapon => weaponPrefabs != null ? weaponPrefabs.GetWeapon(currentWeapon) : null;
     public Weapon CurrentWeaponId => currentWeapon;
-    public bool IsExFiring => ex.Firing;
     public Vector2 Aim => aim;
 
     internal void LevelInit(LevelPlayerController player)

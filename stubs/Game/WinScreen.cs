@@ -7,11 +7,9 @@ using UnityEngine.UI;
 
 public class WinScreenTicker : MonoBehaviour
 {
-	public Text label;
 	public Text valueText;
 	public float value;
 	public float target;
-	public bool FinishedCounting { get; private set; }
 
 	// Counts from zero to the target over the given seconds.
 	public IEnumerator TickUp(float target, float seconds)
@@ -26,7 +24,6 @@ public class WinScreenTicker : MonoBehaviour
 		}
 		value = target;
 		Show();
-		FinishedCounting = true;
 	}
 
 	private void Show()
@@ -73,7 +70,6 @@ public class WinScreen : MonoBehaviour
 		go.transform.SetParent(transform, false);
 		((RectTransform)go.transform).anchoredPosition = new Vector2(100f, -Spacing * row);
 		var ticker = go.AddComponent<WinScreenTicker>();
-		ticker.label = label.textComponent;
 		ticker.valueText = go.AddComponent<Text>();
 		return ticker;
 	}

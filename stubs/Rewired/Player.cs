@@ -1,5 +1,5 @@
 // Plain stand-in for the input library's Player: per-action pad state fed by the host through
-// the stand-in-only Press/Release/ReleaseAll/SetAxis.
+// the stand-in-only Press/Release.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -62,12 +62,5 @@ namespace Rewired
             p.held = false;
             p.releaseFrame = Time.frameCount;
         }
-
-        public void ReleaseAll()
-        {
-            foreach (var k in new List<int>(pads.Keys)) Release(k);
-        }
-
-        public void SetAxis(int actionId, float value) => Get(actionId).axis = Mathf.Clamp(value, -1f, 1f);
     }
 }

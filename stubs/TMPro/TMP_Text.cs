@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Truncate = 3 }
+    public enum TextOverflowModes { Overflow = 0 }
 
     public class TMP_Text : UnityEngine.UI.Graphic
     {
@@ -11,6 +11,4 @@ namespace TMPro
         public bool enableWordWrapping { get; set; } = true;
         public TextOverflowModes OverflowMode { get; set; } = TextOverflowModes.Overflow;
     }
-
-    public class TextMeshProUGUI : TMP_Text { }
 }

@@ -9,17 +9,12 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController;
-        public float speed = 1f;
 
         // Records (stand-in only): triggers set and not reset, every trigger ever set, and the
         // states played (by name where known, else by hash as text).
         [System.NonSerialized] public List<string> Triggers = new List<string>();
         [System.NonSerialized] public List<string> TriggerHistory = new List<string>();
         [System.NonSerialized] public List<string> Played = new List<string>();
-        public string LastPlayed => Played.Count > 0 ? Played[Played.Count - 1] : null;
-        [System.NonSerialized] Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        [System.NonSerialized] Dictionary<string, int> ints = new Dictionary<string, int>();
-        [System.NonSerialized] Dictionary<string, float> floats = new Dictionary<string, float>();
 
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
 
@@ -40,12 +35,6 @@ namespace UnityEngine
             TriggerHistory.Add(name);
         }
         public void ResetTrigger(string name) => Triggers.Remove(name);
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
-        public void SetInteger(string name, int value) => ints[name] = value;
-        public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
 
         // A stable hash (CRC-32 of the UTF-8 name), remembered so Play(hash) can record the name.
         public static int StringToHash(string name)

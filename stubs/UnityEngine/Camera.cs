@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
     public sealed class Camera : Behaviour
     {
@@ -23,17 +23,6 @@ namespace UnityEngine
         {
             get => aspectSet ?? (targetTexture != null && targetTexture.height > 0 ? (float)targetTexture.width / targetTexture.height : 16f / 9f);
             set => aspectSet = value;
-        }
-
-        // The first enabled camera on an active object tagged "MainCamera".
-        public static Camera main
-        {
-            get
-            {
-                foreach (var o in Object.registry)
-                    if (o is Camera c && !c.destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
-                return null;
-            }
         }
 
         public void Render()

@@ -14,11 +14,9 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.CompareTag(tag);
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
@@ -41,8 +39,6 @@ namespace UnityEngine
                 if (value) Engine.SendEnable(this); else Engine.SendDisable(this);
             }
         }
-
-        public bool isActiveAndEnabled => !destroyed && enabledRaw && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -57,48 +53,19 @@ namespace UnityEngine
             }
             return Engine.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in Engine.coroutines)
-                if (c.owner == this && c.stack.Count > 0 && c.stack.ToArray()[c.stack.Count - 1] == routine) c.done = true;
-        }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     // ---- coroutine waits ----
     public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    /// <summary>A wait the game can write itself: the coroutine waits while keepWaiting is true,
-    /// checked once a frame.</summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
-        // What it waits for: 0 next frame, 1 seconds, 2 end of frame, 3 another coroutine.
+        // What it waits for: 0 next frame, 3 another coroutine.
         internal int kind;
         internal int readyFrame;
-        internal double until;
         internal Coroutine waitFor;
         internal Coroutine() { }
     }

@@ -14,10 +14,9 @@ namespace UnityEngine
         internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, double>> pending = new List<KeyValuePair<Object, double>>();
-        static bool inFrame;
 
         /// <summary>Runs whole frames: fixed step (FixedUpdate, triggers), Start, Update,
-        /// coroutines, LateUpdate, end-of-frame coroutines, then due destroys.</summary>
+        /// coroutines, LateUpdate, then due destroys.</summary>
         public static void Step(int frames = 1)
         {
             for (int i = 0; i < frames; i++) Frame();
@@ -35,7 +34,6 @@ namespace UnityEngine
             Physics2D.contacts.Clear();
             RenderTexture.active = null;
             Time.Reset();
-            inFrame = false;
         }
 
         static void Frame()
@@ -43,7 +41,6 @@ namespace UnityEngine
             Time.frameCount++;
             Time.timeD += 0.02 * Time.timeScale;
             Time.unscaledD += 0.02;
-            inFrame = true;
             try
             {
                 var snap = monos.ToArray();
@@ -56,15 +53,13 @@ namespace UnityEngine
                 snap = monos.ToArray();
                 RunStarts(snap);
                 foreach (var b in snap) if (Live(b) && b.started) Call(b, Hooks.Of(b).Update);
-                RunCoroutines(false);
+                RunCoroutines();
                 foreach (var b in snap) if (Live(b) && b.started) Call(b, Hooks.Of(b).LateUpdate);
-                RunCoroutines(true);
                 ProcessDestroys();
             }
             finally
             {
                 Time.inFixedTimeStep = false;
-                inFrame = false;
             }
             monos.RemoveAll(m => m.destroyed);
             colliders.RemoveAll(c => c.destroyed);
@@ -292,26 +287,22 @@ namespace UnityEngine
                 }
                 switch (top.Current)
                 {
-                    case IEnumerator nested: co.stack.Push(nested); continue; // also CustomYieldInstruction
-                    case WaitForSeconds w: co.kind = 1; co.until = Time.timeD + w.seconds; co.readyFrame = Time.frameCount + 1; return;
-                    case WaitForEndOfFrame _: co.kind = 2; co.readyFrame = inFrame ? Time.frameCount : Time.frameCount + 1; return;
+                    case IEnumerator nested: co.stack.Push(nested); continue;
                     case Coroutine other: co.kind = 3; co.waitFor = other; return;
                     default: co.kind = 0; co.readyFrame = Time.frameCount + 1; return;
                 }
             }
         }
 
-        static void RunCoroutines(bool endOfFrame)
+        static void RunCoroutines()
         {
             foreach (var co in coroutines.ToArray())
             {
                 if (co.done) continue;
                 bool ready;
-                if (endOfFrame) ready = co.kind == 2 && Time.frameCount >= co.readyFrame;
-                else switch (co.kind)
+                switch (co.kind)
                     {
                         case 0: ready = Time.frameCount >= co.readyFrame; break;
-                        case 1: ready = Time.frameCount >= co.readyFrame && Time.timeD >= co.until - Eps; break;
                         case 3: ready = co.waitFor == null || co.waitFor.done; break;
                         default: ready = false; break;
                     }

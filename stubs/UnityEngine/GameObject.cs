@@ -42,7 +42,6 @@ namespace UnityEngine
         }
 
         public Transform transform => components.Count > 0 ? (Transform)components[0] : null;
-        public GameObject gameObject => this;
         public string tag { get => tagValue; set => tagValue = value ?? "Untagged"; }
         public bool CompareTag(string tag) => tagValue == tag;
         public Scene scene => new Scene(persistent ? "DontDestroyOnLoad" : SceneManager.GetActiveScene().name, !destroyed);
@@ -109,11 +108,6 @@ namespace UnityEngine
         {
             foreach (var c in components) if (!c.destroyed && c is T t) return t;
             return default;
-        }
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
-            return null;
         }
         public T[] GetComponents<T>()
         {

@@ -23,8 +23,6 @@ namespace UnityEngine
                 return new Bounds(new Vector3((mn.x + mx.x) / 2f, (mn.y + mx.y) / 2f, transform.position.z), new Vector3(mx.x - mn.x, mx.y - mn.y, 0f));
             }
         }
-
-        public bool OverlapPoint(Vector2 point) => Physics2D.Distance(this, point) <= 1e-4f;
     }
 
     public class CircleCollider2D : Collider2D
@@ -71,10 +69,7 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public static implicit operator bool(RaycastHit2D h) => h.collider != null;
     }
 
     public static class Physics2D
@@ -105,27 +100,11 @@ namespace UnityEngine
                 {
                     var centroid = origin + d * t;
                     var p = Closest(c, centroid);
-                    var n = t <= 0f ? -d : SurfaceNormal(c, p, centroid - p, -d);
-                    hits.Add(new RaycastHit2D { collider = c, point = p, normal = n, distance = t });
+                    hits.Add(new RaycastHit2D { collider = c, point = p, distance = t });
                 }
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
-        }
-
-        // The outward normal at p: from the cast circle's centre, else from the shape itself.
-        static Vector2 SurfaceNormal(Collider2D c, Vector2 p, Vector2 fromCentroid, Vector2 fallback)
-        {
-            if (fromCentroid.sqrMagnitude > 1e-10f) return fromCentroid.normalized;
-            if (c is CircleCollider2D cc) { var n = p - cc.WorldCenter; return n.sqrMagnitude > 1e-12f ? n.normalized : fallback; }
-            if (c is BoxCollider2D)
-            {
-                Box(c, out var mn, out var mx);
-                float l = Math.Abs(p.x - mn.x), r = Math.Abs(p.x - mx.x), b = Math.Abs(p.y - mn.y), t = Math.Abs(p.y - mx.y);
-                float m = Math.Min(Math.Min(l, r), Math.Min(b, t));
-                return m == l ? Vector2.left : m == r ? Vector2.right : m == b ? Vector2.down : Vector2.up;
-            }
-            return fallback;
         }
 
         // ---- geometry ----

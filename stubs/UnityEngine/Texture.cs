@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4 }
     public enum RenderTextureFormat { ARGB32 = 0 }
 
     public class Texture : Object
@@ -48,12 +48,6 @@ namespace UnityEngine
         {
             if (x < 0 || y < 0 || x >= w || y >= h) return;
             pixels[y * w + x] = color;
-        }
-        public Color GetPixel(int x, int y)
-        {
-            if (w == 0 || h == 0) return Color.clear;
-            x = Mathf.Clamp(x, 0, w - 1); y = Mathf.Clamp(y, 0, h - 1);
-            return pixels[y * w + x];
         }
 
         // Uploading to a GPU is not modelled; the pixels stay readable.

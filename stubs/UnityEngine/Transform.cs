@@ -33,8 +33,6 @@ namespace UnityEngine
         // ---- hierarchy ----
         public Transform parent { get => parentRaw; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.parentRaw != null) t = t.parentRaw; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -84,8 +82,6 @@ namespace UnityEngine
         // ---- local ----
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Quaternion localRotation { get => new Quaternion(lrot); set => lrot = value.z; }
-        public Vector3 localEulerAngles { get => new Vector3(0, 0, Mathf.Repeat(lrot, 360f)); set => lrot = value.z; }
 
         // ---- world ----
         internal float WorldRot => parentRaw == null ? lrot : parentRaw.WorldRot + lrot;
@@ -114,7 +110,6 @@ namespace UnityEngine
             }
         }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => lrot += zAngle;
 

@@ -15,7 +15,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
         public HorizontalWrapMode horizontalOverflow = HorizontalWrapMode.Wrap;
     }
 }
