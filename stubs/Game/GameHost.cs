@@ -125,6 +125,12 @@ public static partial class GameHost
         if (p != null) p.Release(action);
     }
 
+    public static void SetAxis(PlayerId player, int axis, float value)
+    {
+        Rewired.Player p = PlayerManager.GetPlayerInput(player);
+        if (p != null) p.SetAxis(axis, value);
+    }
+
     // ---- what the game's own flow would cause ----
 
     // The player parries a pink object.

@@ -1,5 +1,5 @@
 // Plain stand-in for the input library's Player: per-action pad state fed by the host through
-// the stand-in-only Press/Release.
+// the stand-in-only Press/Release/SetAxis.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -62,5 +62,7 @@ namespace Rewired
             p.held = false;
             p.releaseFrame = Time.frameCount;
         }
+
+        public void SetAxis(int actionId, float value) => Get(actionId).axis = Mathf.Clamp(value, -1f, 1f);
     }
 }
