@@ -75,10 +75,7 @@ namespace CupheadArsenal
             }
         }
     }
-}
 
-namespace CupheadArsenal
-{
     /// <summary>
     /// Answers the Rewired player's reads from a source of ours: a source mapped to that player
     /// first, then, in the test profile, the scripted VirtualInput for the human players. A null
