@@ -1,7 +1,6 @@
 // Plain stand-in-only entry points for a host or test driving the game: reset the world, open a
 // level (the arena, its enemy, HUD and players), press the pads, cause a parry.
 // Tags the arena uses: "Ground", "Wall", "Ceiling", "Enemy", "Player".
-using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class GameHost
@@ -49,8 +48,7 @@ public static partial class GameHost
     // the save's loadouts, and starts the level.
     public static T OpenLevel<T>(Levels level, Level.Mode mode) where T : Level
     {
-        UnloadScene();
-        PlayerManager.ClearPlayers();
+        LeaveScene();
         PauseManager.state = PauseManager.State.Unpaused;
         Level.ScoringData = new LevelScoringData();
 
@@ -99,16 +97,6 @@ public static partial class GameHost
         go.tag = tag;
         go.transform.position = center;
         go.AddComponent<BoxCollider2D>().size = size;
-    }
-
-    // Destroys every root object of the scene; DontDestroyOnLoad ones stay.
-    private static void UnloadScene()
-    {
-        var roots = new List<GameObject>();
-        foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
-            if (go.transform.parent == null && go.scene.name != "DontDestroyOnLoad") roots.Add(go);
-        foreach (GameObject go in roots)
-            if (go != null) Object.DestroyImmediate(go);
     }
 
     // ---- pads ----
