@@ -74,34 +74,24 @@ public class StockSuper : AbstractPlayerSuper
     {
         AudioManager.Play("player_super_start");
         player.PauseAll();
-        yield return Wait(Intro);
+        yield return CupheadTime.WaitForSeconds(this, Intro);
         switch (super)
         {
             case Super.super_invincible:
                 // Free to move, untouchable for a while.
                 player.UnpauseAll(false);
                 player.stats.Invulnerable = InvincibleTime;
-                yield return Wait(InvincibleTime);
+                yield return CupheadTime.WaitForSeconds(this, InvincibleTime);
                 break;
             case Super.super_blast:
                 Blast();
-                yield return Wait(0.3f);
+                yield return CupheadTime.WaitForSeconds(this, 0.3f);
                 break;
             default:
                 yield return Beam();
                 break;
         }
         End();
-    }
-
-    private static IEnumerator Wait(float seconds)
-    {
-        float t = 0f;
-        while (t < seconds)
-        {
-            yield return null;
-            t += CupheadTime.Delta;
-        }
     }
 
     private DamageDealer Dealer(float damage, float rate)
