@@ -1,6 +1,7 @@
 // Plain stand-in for the game's supers: the factory the weapon manager calls with the player's
 // super, and the stock supers in plain form (a beam, a spell of invulnerability, a blast). Each
-// holds the player still while it plays, then hands the player back to the weapon manager.
+// holds the player still while it plays (the invincible one only through its intro), then hands
+// the player back to the weapon manager.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
