@@ -248,7 +248,6 @@ public class BasicProjectile : AbstractProjectile
     {
         base.Start();
         if (velocity == Vector2.zero) velocity = (Vector2)transform.right * Speed;
-        if (Piercing) CollisionDeath.Enemies = false;
     }
 
     protected override void FixedUpdate()
@@ -294,8 +293,10 @@ public class BasicProjectile : AbstractProjectile
 
     protected override void OnCollisionDie(GameObject hit, CollisionPhase phase)
     {
-        // A bouncing shot lives through its bounces on the ground.
+        // A bouncing shot lives through its bounces on the ground; a piercing one goes through
+        // enemies (read here, not in Start: a point-blank shot touches before its Start).
         if (hit.CompareTag(GroundTag) && velocity.y > 0f) return;
+        if (Piercing && hit.CompareTag(EnemyTag)) return;
         base.OnCollisionDie(hit, phase);
     }
 }
