@@ -136,9 +136,10 @@ static class HudWeaponIconPatch
     {
         string name;
         // Only mod weapons have a short name; stock weapons fall through to the game's own
-        // SetIcon.
+        // SetIcon, once the slot's SpriteAnim (left by a mod weapon) is gone.
         if (!ModIcons.Short.TryGetValue((int)weapon, out name))
         {
+            Object.Destroy(__instance.GetComponent<SpriteAnim>());
             return true;
         }
         if (__instance.animator != null)
@@ -152,8 +153,9 @@ static class HudWeaponIconPatch
             return false;
         }
 
-        // A new SpriteAnim is added on every call for a mod weapon.
-        var anim = __instance.gameObject.AddComponent<SpriteAnim>();
+        // The slot's SpriteAnim is reused when it has one.
+        var anim = __instance.GetComponent<SpriteAnim>();
+        if (anim == null) anim = __instance.gameObject.AddComponent<SpriteAnim>();
         anim.image = image;
         // Keeps the HUD icon animating while the game is paused.
         anim.ignorePause = true;

@@ -64,11 +64,18 @@ public class EquipTests
         Assert.Equal(Art.Get("icon_boomerang").frames, mod.icons);
         Assert.Equal(new[] { 1, 2, 3 }.Select(f => MetaArt.AtlasSprite("equip_icon_weapon_peashot_" + f)), stock.icons);
 
+        PlayerData.Data.Loadouts.GetPlayerLoadout(PlayerId.PlayerOne).secondaryWeapon = Weapon.weapon_spread;
         Host.Level((Weapon)1700000001);
         var hud = Object.FindObjectsOfType<LevelHUDWeapon>().Single();
         Assert.False(hud.animator.enabled);
         Assert.Equal("icon_boomerang", hud.GetComponent<SpriteAnim>().sheet.name);
         Assert.Contains(hud.GetComponent<Image>().sprite, Art.Get("icon_boomerang").frames);
+        // The switch to the stock secondary removes the SpriteAnim; the switch back adds one again.
+        Host.Hold(PadAction.Switch, 0.02f);
+        Assert.Equal((Weapon.weapon_spread, true), (hud.Icon, hud.animator.enabled));
+        Assert.Empty(hud.GetComponents<SpriteAnim>());
+        Host.Hold(PadAction.Switch, 0.02f);
+        Assert.Equal("icon_boomerang", hud.GetComponents<SpriteAnim>().Single().sheet.name);
 
         Host.Level(Weapon.level_weapon_peashot);
         hud = Object.FindObjectsOfType<LevelHUDWeapon>().Single();
