@@ -120,7 +120,7 @@ internal static class BonusCoinsBanner
 			: "+" + coins + (coins == 1 ? " ARSENAL COIN" : " ARSENAL COINS");
 		TMPro.TMP_Text tmp = go.GetComponent<TMPro.TMP_Text>();
 		// Wrapping is off so the longer Spanish text stays on one line.
-		if (tmp != null) { tmp.enableWordWrapping = false; tmp.OverflowMode = TMPro.TextOverflowModes.Overflow; tmp.text = shown; }
+		if (tmp != null) { tmp.enableWordWrapping = false; tmp.overflowMode = TMPro.TextOverflowModes.Overflow; tmp.text = shown; }
 		Text ui = go.GetComponent<Text>();
 		if (ui != null) { ui.horizontalOverflow = HorizontalWrapMode.Overflow; ui.text = shown; }
 		AudioManager.Play("level_coin_pickup");

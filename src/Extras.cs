@@ -136,10 +136,11 @@ static class HudWeaponIconPatch
     {
         string name;
         // Only mod weapons have a short name; stock weapons fall through to the game's own
-        // SetIcon, once the slot's SpriteAnim (left by a mod weapon) is gone.
+        // SetIcon, once the slot's SpriteAnim (left by a mod weapon) is gone and its Animator is on.
         if (!ModIcons.Short.TryGetValue((int)weapon, out name))
         {
             Object.Destroy(__instance.GetComponent<SpriteAnim>());
+            if (__instance.animator != null) __instance.animator.enabled = true;
             return true;
         }
         if (__instance.animator != null)

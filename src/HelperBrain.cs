@@ -49,6 +49,8 @@ namespace CupheadArsenal
 
         private void Tap(int action, float hold = 0.06f)
         {
+            // Only one tap is tracked, so one still held is let go before the new one.
+            if (tapAction >= 0 && tapAction != action) pad.Set(tapAction, false);
             pad.Set(action, true);
             tapAction = action;
             tapRelease = hold;
@@ -70,7 +72,7 @@ namespace CupheadArsenal
             }
 
             // Releases a tapped button once its hold time runs out; only one tap is tracked at a
-            // time, so a new Tap takes over the timer.
+            // time, so a new Tap lets go of the old one and takes over the timer.
             if (tapAction >= 0)
             {
                 tapRelease -= dt;

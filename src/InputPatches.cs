@@ -24,7 +24,7 @@ namespace CupheadArsenal
     /// <summary>Buttons held from code, with their press and release edges.</summary>
     public class VirtualPad : IInputSource
     {
-        private class B { public bool held, seen; public float seenFixed, upAt = -1; public int seenFrame; }
+        private class B { public bool held, seen, tap; public float seenFixed, upAt = -1; public int seenFrame; }
         private readonly Dictionary<int, B> b = new Dictionary<int, B>();
         public float x, y;
 
@@ -36,16 +36,24 @@ namespace CupheadArsenal
             // A release is stamped with the fixed time it happened at.
             if (!held && s.held) { s.upAt = Time.fixedTime; }
             s.held = held;
+            s.tap = false;
         }
 
-        public void Tap(int action) => Set(action, true);
+        // A tap is a press that lets go by itself once the fixed step after the one that read it begins.
+        public void Tap(int action) { Set(action, true); b[action].tap = true; }
 
-        public bool? Button(int a) => b.TryGetValue(a, out var s) && s.held;
+        private bool Find(int a, out B s)
+        {
+            if (b.TryGetValue(a, out s) && s.tap && s.seen && Time.fixedTime > s.seenFixed) Set(a, false);
+            return s != null;
+        }
+
+        public bool? Button(int a) => Find(a, out var s) && s.held;
 
         public bool? ButtonDown(int a)
         {
             // A button that was never set or is released never reports down.
-            if (!b.TryGetValue(a, out var s) || !s.held) return false;
+            if (!Find(a, out var s) || !s.held) return false;
             if (!s.seen)
             {
                 s.seen = true;
@@ -60,7 +68,7 @@ namespace CupheadArsenal
         }
 
         public bool? ButtonUp(int a)
-            => b.TryGetValue(a, out var s) && s.upAt >= 0
+            => Find(a, out var s) && s.upAt >= 0
                // A release counts for about one fixed step.
                && Time.fixedTime - s.upAt < 0.021f;
 

@@ -21,6 +21,7 @@ namespace CupheadArsenal
         private AbstractPlayerController owner;
         private string splat;
         private float thickness = 1f;
+        private float length;
 
         public static TimedBeam Fire(AbstractPlayerController owner, string tile, string flare, string splat,
                                      Vector2 origin, float angleDeg, float life, float tick,
@@ -36,6 +37,7 @@ namespace CupheadArsenal
             b.radius = radius;
             b.splat = splat;
             b.thickness = thickness;
+            b.length = length;
 
             go.transform.position = origin;
             go.transform.eulerAngles = new Vector3(0, 0, angleDeg);
@@ -95,6 +97,8 @@ namespace CupheadArsenal
                 dealer.DamageMultiplier = ModWeapon.PlayerDamageMultiplier(owner);
                 foreach (InkRayWeapon.BeamHit h in InkRayWeapon.EnemiesAlong(origin, dir, radius))
                 {
+                    // Hits come nearest first; none past the beam's end.
+                    if (h.distance > length) break;
                     if (dealer.DealDamage(h.go) > 0f && splat != null)
                         FX.Play(splat, h.point, UnityEngine.Random.Range(0f, 360f), 1f, false, 1);
                 }

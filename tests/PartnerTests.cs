@@ -116,6 +116,19 @@ public class PartnerTests
         }
         Assert.True(jumped);
         Assert.Equal(her.stats.HealthMax, her.stats.Health);
+
+        // A shot dropping on her while a hop's jump is still held: she dashes and lets go of both.
+        Object.Destroy(shot);
+        int steps = 0;
+        while (!Helper.Input.GetButton(Actions.Jump) && steps++ < 1000) Engine.Step();
+        shot = new GameObject("Drop") { tag = "EnemyProjectile" };
+        shot.AddComponent<BoxCollider2D>().size = new Vector2(30, 30);
+        shot.transform.position = her.transform.position + new Vector3(0, 220, 0);
+        for (int i = 0; i < 3; i++) { shot.transform.position += new Vector3(0, -20, 0); Engine.Step(); }
+        Assert.True(Helper.Input.GetButton(Actions.Dash));
+        Engine.RunSeconds(0.5f);
+        Assert.False(Helper.Input.GetButton(Actions.Jump));
+        Assert.False(Helper.Input.GetButton(Actions.Dash));
     }
 
     [Fact]

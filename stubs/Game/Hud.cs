@@ -246,7 +246,6 @@ public class LevelHUDWeapon : MonoBehaviour
         Icon = weapon;
         if (animator != null)
         {
-            animator.enabled = true;
             animator.Play(weapon.ToString());
         }
     }

@@ -9,6 +9,6 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes OverflowMode { get; set; } = TextOverflowModes.Overflow;
+        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
     }
 }
