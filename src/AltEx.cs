@@ -15,7 +15,7 @@ namespace CupheadArsenal
         {
             LevelPlayerController player = Traverse.Create(w).Field("player").GetValue<LevelPlayerController>();
             // The Wild Card charm switches every weapon's EX to the alternate version.
-            return Charms.Has(player, (Charm)1700000103);
+            return Charms.Has(player, ArsenalIds.AltEx);
         }
 
         private struct Ctx

@@ -219,8 +219,8 @@ namespace CupheadArsenal
             (Super)1456815409,
             (Super)1495012282,
             (Super)1467617939,
-            (Super)1700000201,
-            (Super)1700000202,
+            ArsenalIds.Quake,
+            ArsenalIds.Storm,
         };
 
         private static readonly Weapon[] PartnerWeapons =

@@ -10,7 +10,7 @@ internal static class HelperVibratePatch
 	private static bool Prefix(PlayerId player)
 	{
 		// Returning false skips the stock call, so the helper's slot never starts rumble.
-		return player != (PlayerId)2;
+		return player != Helper.Id;
 	}
 }
 
@@ -20,6 +20,6 @@ internal static class HelperStopVibratePatch
 	private static bool Prefix(PlayerId player)
 	{
 		// Stopping is skipped the same way so it stays symmetric with Vibrate.
-		return player != (PlayerId)2;
+		return player != Helper.Id;
 	}
 }

@@ -10,19 +10,19 @@ public static class ModIcons
 {
 	public static readonly Dictionary<int, string> Short = new Dictionary<int, string>
 	{
-		{ 1700000001, "boomerang" },
-		{ 1700000002, "flame" },
-		{ 1700000003, "ink" },
-		{ 1700000004, "cork" },
-		{ 1700000005, "orb" },
-		{ 1700000101, "vampire" },
-		{ 1700000102, "berserker" },
-		{ 1700000103, "altex" },
-		{ 1700000104, "horseshoe" },
-		{ 1700000105, "devil" },
-		{ 1700000201, "quake" },
-		{ 1700000202, "storm" },
-		{ 1700000203, "summon" },
+		{ (int)ArsenalIds.Boomerang, "boomerang" },
+		{ (int)ArsenalIds.Flame, "flame" },
+		{ (int)ArsenalIds.Ink, "ink" },
+		{ (int)ArsenalIds.Cork, "cork" },
+		{ (int)ArsenalIds.Orb, "orb" },
+		{ (int)ArsenalIds.Vampire, "vampire" },
+		{ (int)ArsenalIds.Berserker, "berserker" },
+		{ (int)ArsenalIds.AltEx, "altex" },
+		{ (int)ArsenalIds.Horseshoe, "horseshoe" },
+		{ (int)ArsenalIds.Devil, "devil" },
+		{ (int)ArsenalIds.Quake, "quake" },
+		{ (int)ArsenalIds.Storm, "storm" },
+		{ (int)ArsenalIds.Summon, "summon" },
 	};
 
 	/// <summary>

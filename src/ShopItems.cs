@@ -13,8 +13,8 @@ public static class ShopItems
 {
     public static readonly Dictionary<int, int> Prices = new Dictionary<int, int>
     {
-        { 1700000001, 4 }, { 1700000002, 4 }, { 1700000003, 4 }, { 1700000004, 4 }, { 1700000005, 4 },
-        { 1700000101, 4 }, { 1700000102, 3 }, { 1700000103, 5 }, { 1700000104, 3 }, { 1700000105, 4 },
+        { (int)ArsenalIds.Boomerang, 4 }, { (int)ArsenalIds.Flame, 4 }, { (int)ArsenalIds.Ink, 4 }, { (int)ArsenalIds.Cork, 4 }, { (int)ArsenalIds.Orb, 4 },
+        { (int)ArsenalIds.Vampire, 4 }, { (int)ArsenalIds.Berserker, 3 }, { (int)ArsenalIds.AltEx, 5 }, { (int)ArsenalIds.Horseshoe, 3 }, { (int)ArsenalIds.Devil, 4 },
     };
 
     public static int IdOf(ShopSceneItem item)

@@ -17,11 +17,11 @@ namespace CupheadArsenal
         const int Crackshot = 1614768724;
         const int Converge = 1487081743;
         const int Twistup = 1568276855;
-        const int BoomerangGun = 1700000001;
-        const int FlameGun = 1700000002;
-        const int InkGun = 1700000003;
-        const int CorkGun = 1700000004;
-        const int OrbGun = 1700000005;
+        const int BoomerangGun = (int)ArsenalIds.Boomerang;
+        const int FlameGun = (int)ArsenalIds.Flame;
+        const int InkGun = (int)ArsenalIds.Ink;
+        const int CorkGun = (int)ArsenalIds.Cork;
+        const int OrbGun = (int)ArsenalIds.Orb;
 
         public static StormDrop For(Weapon w)
         {

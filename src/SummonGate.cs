@@ -6,11 +6,11 @@ namespace CupheadArsenal;
 // on the blocked level, and for the helper's own player slot.
 public static class SummonGate
 {
-	private const Super Summon = (Super)1700000203;
+	private const Super Summon = ArsenalIds.Summon;
 	private const Levels ChaliceLevel = (Levels)1573044456;
 
 	// The helper's slot sits just past PlayerOne and PlayerTwo.
-	private const PlayerId HelperId = (PlayerId)2;
+	private const PlayerId HelperId = Helper.Id;
 
 	/// <summary>
 	/// Returns true when the summon super must be refused; any other super is never blocked,

@@ -20,9 +20,9 @@ public static class SuperCup
     {
         switch (s)
         {
-            case (Super)1700000201: return "iv";
-            case (Super)1700000202: return "v";
-            case (Super)1700000203: return "vi";
+            case ArsenalIds.Quake: return "iv";
+            case ArsenalIds.Storm: return "v";
+            case ArsenalIds.Summon: return "vi";
         }
         return null;
     }

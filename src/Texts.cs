@@ -49,22 +49,22 @@ namespace CupheadArsenal
 
             // These ids must match the ones the rest of the mod uses for the same items, or the
             // texts are never found.
-            Item((Weapon)1700000001, "level_weapon_peashot", "Boomerang", "Bumerán", "EX: Whirlwind Rang", "EX: Bumerán Remolino", "Curves out and back to your hand, hitting on the way out and the way home.", "Sale en curva y vuelve a tu mano, golpeando a la ida y a la vuelta.");
-            Item((Weapon)1700000002, "level_weapon_peashot", "Flamethrower", "Lanzallamas", "EX: Sunny", "EX: Solecito", "Scorching damage, but only up close.", "Daño abrasador, pero solo de cerca.");
-            Item((Weapon)1700000003, "level_weapon_peashot", "Ink Ray", "Rayo de Tinta", "EX: Ink Flood", "EX: Torrente de Tinta", "Pierces every foe in its path, a little weaker with each one.", "Atraviesa a todos los enemigos en su camino, un poco más débil con cada uno.");
-            Item((Weapon)1700000004, "level_weapon_peashot", "Cork Missiles", "Misiles de Corcho", "EX: Champagne Pop", "EX: Descorche", "Corks that bounce up to four times in any direction.", "Corchos que rebotan hasta cuatro veces en cualquier dirección.");
-            Item((Weapon)1700000005, "level_weapon_peashot", "Tracker Orb", "Orbe Rastreador", "EX: Violet Comet", "EX: Cometa Violeta", "Leaves an orb in the air that zaps the nearest foe.", "Deja un orbe en el aire que fulmina al enemigo más cercano.");
-            Item((Charm)1700000101, "charm_health_up_1", "Vampire Fang", "Colmillo Vampiro", "Life Drinker", "Bebedor de Vida", "Every 50 hits restores 1 HP.", "Cada 50 golpes recuperas 1 HP.");
-            Item((Charm)1700000102, "charm_health_up_1", "Berserker Skull", "Calavera Berserker", "Last Stand", "Última Resistencia", "A tenth more damage at 2 HP, a quarter more at 1 HP.", "Un décimo más de daño con 2 HP y un cuarto más con 1 HP.");
-            Item((Charm)1700000103, "charm_health_up_1", "Wild Card", "Comodín", "EX Remix", "EX Remix", "Every weapon gets a brand new EX move.", "Cada arma tiene un movimiento EX totalmente nuevo.");
-            Item((Charm)1700000104, "charm_health_up_1", "Lucky Horseshoe", "Herradura de la Suerte", "Double Parry", "Parry Doble", "One parry in four gives two cards.", "Uno de cada cuatro parrys da dos cartas.");
-            Item((Charm)1700000105, "charm_health_up_1", "Devil's Contract", "Contrato del Diablo", "All or Nothing", "Todo o Nada", "Start with 1 HP, but deal double damage.", "Empiezas con 1 HP, pero haces el doble de daño.");
-            Item((Super)1700000201, "level_super_beam", "Super Art IV: Earthquake", "Súper Arte IV: Terremoto", "Ground Slam", "Golpe al Suelo", "Slam the ground and shake the whole screen! Hurts every foe on the ground.", "¡Golpea el suelo y sacude toda la pantalla! Daña a todos los enemigos que estén en el suelo.");
-            Item((Super)1700000202, "level_super_beam", "Super Art V: Ink Storm", "Súper Arte V: Tormenta de Tinta", "Raining Shots", "Lluvia de Disparos", "An ink cloud rains your current weapon's shots from the sky.", "Una nube de tinta hace llover los disparos de tu arma desde el cielo.");
-            Item((Super)1700000203, "level_super_beam", "Super Art VI: Summon", "Súper Arte VI: Invocación", "Brotherly Help", "Ayuda Fraternal", "Call for help! A partner fights by your side until knocked out.", "¡Pide ayuda! Un compañero pelea a tu lado hasta que lo derriben.");
-            Title(ModMausoleums.TitleKey((Super)1700000201), "Mausoleum IV", "Mausoleo IV");
-            Title(ModMausoleums.TitleKey((Super)1700000202), "Mausoleum V", "Mausoleo V");
-            Title(ModMausoleums.TitleKey((Super)1700000203), "Mausoleum VI", "Mausoleo VI");
+            Item(ArsenalIds.Boomerang, "level_weapon_peashot", "Boomerang", "Bumerán", "EX: Whirlwind Rang", "EX: Bumerán Remolino", "Curves out and back to your hand, hitting on the way out and the way home.", "Sale en curva y vuelve a tu mano, golpeando a la ida y a la vuelta.");
+            Item(ArsenalIds.Flame, "level_weapon_peashot", "Flamethrower", "Lanzallamas", "EX: Sunny", "EX: Solecito", "Scorching damage, but only up close.", "Daño abrasador, pero solo de cerca.");
+            Item(ArsenalIds.Ink, "level_weapon_peashot", "Ink Ray", "Rayo de Tinta", "EX: Ink Flood", "EX: Torrente de Tinta", "Pierces every foe in its path, a little weaker with each one.", "Atraviesa a todos los enemigos en su camino, un poco más débil con cada uno.");
+            Item(ArsenalIds.Cork, "level_weapon_peashot", "Cork Missiles", "Misiles de Corcho", "EX: Champagne Pop", "EX: Descorche", "Corks that bounce up to four times in any direction.", "Corchos que rebotan hasta cuatro veces en cualquier dirección.");
+            Item(ArsenalIds.Orb, "level_weapon_peashot", "Tracker Orb", "Orbe Rastreador", "EX: Violet Comet", "EX: Cometa Violeta", "Leaves an orb in the air that zaps the nearest foe.", "Deja un orbe en el aire que fulmina al enemigo más cercano.");
+            Item(ArsenalIds.Vampire, "charm_health_up_1", "Vampire Fang", "Colmillo Vampiro", "Life Drinker", "Bebedor de Vida", "Every 50 hits restores 1 HP.", "Cada 50 golpes recuperas 1 HP.");
+            Item(ArsenalIds.Berserker, "charm_health_up_1", "Berserker Skull", "Calavera Berserker", "Last Stand", "Última Resistencia", "A tenth more damage at 2 HP, a quarter more at 1 HP.", "Un décimo más de daño con 2 HP y un cuarto más con 1 HP.");
+            Item(ArsenalIds.AltEx, "charm_health_up_1", "Wild Card", "Comodín", "EX Remix", "EX Remix", "Every weapon gets a brand new EX move.", "Cada arma tiene un movimiento EX totalmente nuevo.");
+            Item(ArsenalIds.Horseshoe, "charm_health_up_1", "Lucky Horseshoe", "Herradura de la Suerte", "Double Parry", "Parry Doble", "One parry in four gives two cards.", "Uno de cada cuatro parrys da dos cartas.");
+            Item(ArsenalIds.Devil, "charm_health_up_1", "Devil's Contract", "Contrato del Diablo", "All or Nothing", "Todo o Nada", "Start with 1 HP, but deal double damage.", "Empiezas con 1 HP, pero haces el doble de daño.");
+            Item(ArsenalIds.Quake, "level_super_beam", "Super Art IV: Earthquake", "Súper Arte IV: Terremoto", "Ground Slam", "Golpe al Suelo", "Slam the ground and shake the whole screen! Hurts every foe on the ground.", "¡Golpea el suelo y sacude toda la pantalla! Daña a todos los enemigos que estén en el suelo.");
+            Item(ArsenalIds.Storm, "level_super_beam", "Super Art V: Ink Storm", "Súper Arte V: Tormenta de Tinta", "Raining Shots", "Lluvia de Disparos", "An ink cloud rains your current weapon's shots from the sky.", "Una nube de tinta hace llover los disparos de tu arma desde el cielo.");
+            Item(ArsenalIds.Summon, "level_super_beam", "Super Art VI: Summon", "Súper Arte VI: Invocación", "Brotherly Help", "Ayuda Fraternal", "Call for help! A partner fights by your side until knocked out.", "¡Pide ayuda! Un compañero pelea a tu lado hasta que lo derriben.");
+            Title(ModMausoleums.TitleKey(ArsenalIds.Quake), "Mausoleum IV", "Mausoleo IV");
+            Title(ModMausoleums.TitleKey(ArsenalIds.Storm), "Mausoleum V", "Mausoleo V");
+            Title(ModMausoleums.TitleKey(ArsenalIds.Summon), "Mausoleum VI", "Mausoleo VI");
         }
 
         public static bool Spanish
