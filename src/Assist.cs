@@ -88,7 +88,7 @@ namespace CupheadArsenal
             if (left.Count == 0 || stats.State == PlayerStatsManager.PlayerState.Super) return;
             // Only the newest card ticks down; older ones keep their time until it is gone.
             int last = left.Count - 1;
-            left[last] -= (float)CupheadTime.Delta;
+            left[last] -= CupheadTime.Delta;
             if (left[last] <= 0f) left.RemoveAt(last);
         }
 
@@ -189,7 +189,7 @@ namespace CupheadArsenal
             }
             catch (System.Exception e)
             {
-                Plugin.Log.LogError("golden HUD: " + (e == null ? null : e.ToString()));
+                Plugin.Log.LogError("golden HUD: " + e);
             }
         }
     }

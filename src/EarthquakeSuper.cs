@@ -16,7 +16,7 @@ namespace CupheadArsenal
         /// <summary>This close to the floor already means landed.</summary>
         public const float GroundTolerance = 110f;
 
-        protected override System.Collections.IEnumerator Run()
+        protected override IEnumerator Run()
         {
             AudioManager.Play("player_super_beam_start");
             Vector3 start = player.transform.position;

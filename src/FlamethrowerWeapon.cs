@@ -120,7 +120,7 @@ namespace CupheadArsenal
                 var r = GetComponent<SpriteRenderer>();
                 // Skipped during scene unload, so no end effect is spawned into a scene that is
                 // going away.
-                if (r == null || !r.enabled || gameObject.scene.isLoaded == false) return;
+                if (r == null || !r.enabled || !gameObject.scene.isLoaded) return;
                 var end = FX.Play("flame_stream_end", transform.position, transform.eulerAngles.z);
                 if (end != null) end.transform.localScale = transform.localScale;
             }

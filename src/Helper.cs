@@ -43,7 +43,7 @@ namespace CupheadArsenal
             var was = PlayerManager.playerWasChalice;
             PlayerManager.playerWasChalice = new bool[3];
             // Keeps the existing flags for players one and two; a longer array is cut to three.
-            System.Array.Copy(was, PlayerManager.playerWasChalice, Math.Min(was.Length, 3));
+            Array.Copy(was, PlayerManager.playerWasChalice, Math.Min(was.Length, 3));
         }
 
         // ----- spawn / cleanup -----

@@ -161,7 +161,7 @@ namespace CupheadArsenal
 
             string anim = ex ? "ink_flood" : "ink_beam";
             // 25 segments of 96 units cover 2400, the full beam length.
-            int count = Mathf.CeilToInt(25f); // enough segments for a full-length beam
+            int count = Mathf.CeilToInt(InkRayWeapon.Length / SegLen); // enough segments for a full-length beam
             for (int i = 0; i < count; i++)
             {
                 var seg = new GameObject("seg" + i);
@@ -206,8 +206,7 @@ namespace CupheadArsenal
                 // meter.
                 me.dealer = new DamageDealer(4f, 0.1f, DamageDealer.DamageSource.Super, false, true, true);
                 me.dealer.PlayerId = weapon.Player.id;
-                var meter = new MeterScoreTracker(MeterScoreTracker.Type.Super);
-                meter.Add(me.dealer);
+                new MeterScoreTracker(MeterScoreTracker.Type.Super).Add(me.dealer);
                 CupheadLevelCamera.Current.Shake(8f, 0.6f);
             }
             me.Place();

@@ -30,7 +30,7 @@ namespace CupheadArsenal
 
         void Update()
         {
-            float dt = (float)CupheadTime.Delta;
+            float dt = CupheadTime.Delta;
             // A paused game gives zero delta, which stops the cloud, its timers and its rain.
             if (dt <= 0f) return;
             t += dt;

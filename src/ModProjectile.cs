@@ -38,7 +38,7 @@ namespace CupheadArsenal
             go.SetActive(false); // configure before AbstractProjectile.Awake wires the colliders
             go.tag = "PlayerProjectile";
             // Layer 12 is the layer assigned to every spawned projectile.
-            go.layer = 0xC;
+            go.layer = 12;
             go.transform.position = pos;
             go.transform.eulerAngles = new Vector3(0f, 0f, rotation);
             go.transform.localScale = scale;

@@ -26,7 +26,7 @@ namespace CupheadArsenal
 
         void Update()
         {
-            float dt = (float)CupheadTime.Delta;
+            float dt = CupheadTime.Delta;
             t += dt;
             // Speed falls off linearly to half by the end of its life: 1500 at first, 750 at 0.55
             // s.

@@ -43,7 +43,7 @@ namespace CupheadArsenal
         void Update()
         {
             if (ended) return;
-            float dt = ignorePause ? Time.unscaledDeltaTime : (float)CupheadTime.Delta;
+            float dt = ignorePause ? Time.unscaledDeltaTime : CupheadTime.Delta;
             time += dt * speed;
 
             // A missing sheet counts as zero long, so a one-shot still ends and cleans up.

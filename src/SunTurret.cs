@@ -241,7 +241,7 @@ namespace CupheadArsenal
 
         private void Update()
         {
-            t += (float)CupheadTime.Delta;
+            t += CupheadTime.Delta;
             if (t >= Life) { Destroy(gameObject); return; }
             Place();
         }

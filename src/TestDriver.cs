@@ -33,8 +33,8 @@ public partial class TestDriver : MonoBehaviour
 	/// <summary>
 	/// Created in Awake so evidence can be written there without checking first.
 	/// </summary>
-	public static string EvidenceDir => Path.Combine(Path.Combine(Paths.ConfigPath, "CupheadArsenal"), "evidence");
-	private string CmdFile => Path.Combine(Path.Combine(Paths.ConfigPath, "CupheadArsenal"), "cmd.txt");
+	public static string EvidenceDir => Path.Combine(Paths.ConfigPath, "CupheadArsenal", "evidence");
+	private string CmdFile => Path.Combine(Paths.ConfigPath, "CupheadArsenal", "cmd.txt");
 
 	private readonly Queue<string> queue = new();
 	private float nextPoll;
@@ -140,7 +140,7 @@ internal static class NoDlcPatch
 	{
 		// The file's presence is checked on every call, so creating or deleting it takes effect
 		// without a restart.
-		if (!Plugin.TestCommands || !File.Exists(Path.Combine(Path.Combine(Paths.ConfigPath, "CupheadArsenal"), "nodlc")))
+		if (!Plugin.TestCommands || !File.Exists(Path.Combine(Paths.ConfigPath, "CupheadArsenal", "nodlc")))
 			return true;
 		__result = false;
 		return false;
