@@ -18,13 +18,13 @@ public static class BonusCoins
 	public static int Missing(PlayerId p)
 	{
 		PlayerData data = PlayerData.Data;
-		int wallet = 0;
+		int cost = 0;
 
 		foreach (Weapon w in Ids.Weapons)
-			if (!data.IsUnlocked(p, w)) wallet += ShopItems.Prices[(int)w];
+			if (!data.IsUnlocked(p, w)) cost += ShopItems.Prices[(int)w];
 		foreach (Charm c in Ids.Charms)
-			if (!data.IsUnlocked(p, c)) wallet += ShopItems.Prices[(int)c];
-		return Mathf.Max(0, wallet - data.GetCurrency(p));
+			if (!data.IsUnlocked(p, c)) cost += ShopItems.Prices[(int)c];
+		return Mathf.Max(0, cost - data.GetCurrency(p));
 	}
 
 	public static int Award(Level.Mode mode, PlayerId p)

@@ -159,7 +159,7 @@ namespace CupheadArsenal
             me.weapon = weapon;
             me.ex = ex;
 
-            string anim = ex ? "ink_flood" : "ink_beam";
+            string sheet = ex ? "ink_flood" : "ink_beam";
             // 25 segments of 96 units cover 2400, the full beam length.
             int count = Mathf.CeilToInt(InkRayWeapon.Length / SegLen); // enough segments for a full-length beam
             for (int i = 0; i < count; i++)
@@ -170,10 +170,10 @@ namespace CupheadArsenal
                 var r = seg.AddComponent<SpriteRenderer>();
                 r.sortingLayerName = ModWeapon.SortingLayer;
                 r.sortingOrder = ModWeapon.SortingOrder + 1;
-                var anim2 = SpriteAnim.On(seg, anim, loop: true);
+                var anim = SpriteAnim.On(seg, sheet, loop: true);
                 // phase each segment differently or the whole stream shimmers
                 // as one block
-                anim2.time = i * 0.037f;
+                anim.time = i * 0.037f;
                 // Basic segments show at once; EX segments wait for Flow to reveal them.
                 r.enabled = !ex; // hidden until the flood reaches it
                 me.segs.Add(r);

@@ -24,13 +24,13 @@ namespace CupheadArsenal
     /// <summary>Buttons held from code, with their press and release edges.</summary>
     public class VirtualPad : IInputSource
     {
-        private class B { public bool held, seen, tap; public float seenFixed, upAt = -1; public int seenFrame; }
-        private readonly Dictionary<int, B> b = new Dictionary<int, B>();
+        private class ButtonState { public bool held, seen, tap; public float seenFixed, upAt = -1; public int seenFrame; }
+        private readonly Dictionary<int, ButtonState> buttons = new Dictionary<int, ButtonState>();
         public float x, y;
 
         public void Set(int action, bool held)
         {
-            if (!b.TryGetValue(action, out var s)) b[action] = s = new B();
+            if (!buttons.TryGetValue(action, out var s)) buttons[action] = s = new ButtonState();
             // A new press clears the old release and readies a fresh down edge.
             if (held && !s.held) { s.seen = false; s.upAt = -1; }
             // A release is stamped with the fixed time it happened at.
@@ -40,11 +40,11 @@ namespace CupheadArsenal
         }
 
         // A tap is a press that lets go by itself once the fixed step after the one that read it begins.
-        public void Tap(int action) { Set(action, true); b[action].tap = true; }
+        public void Tap(int action) { Set(action, true); buttons[action].tap = true; }
 
-        private bool Find(int a, out B s)
+        private bool Find(int a, out ButtonState s)
         {
-            if (b.TryGetValue(a, out s) && s.tap && s.seen && Time.fixedTime > s.seenFixed) Set(a, false);
+            if (buttons.TryGetValue(a, out s) && s.tap && s.seen && Time.fixedTime > s.seenFixed) Set(a, false);
             return s != null;
         }
 

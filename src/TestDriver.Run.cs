@@ -35,7 +35,7 @@ public partial class TestDriver
 				float seconds = Time.time - markTime;
 				Say($"dps {(level.timeline.damage - markDamage) / seconds:0.##} over {seconds:0.##}s");
 				return;
-			case "pos": Say("pos " + bi(PlayerManager.GetPlayer(PlayerId.PlayerOne).transform.position)); return;
+			case "pos": Say("pos " + Coords(PlayerManager.GetPlayer(PlayerId.PlayerOne).transform.position)); return;
 			case "dump": Diagnostics.Dump(a.Length > 1 ? a[1] : "", a.Length > 2 ? int.Parse(a[2]) : 2); return;
 			case "sprites": Diagnostics.FindSprites(a[1], a.Length > 2 ? int.Parse(a[2]) : 20); return;
 			case "enemy": Say(Diagnostics.EnemyReport()); return;

@@ -27,7 +27,7 @@ public partial class TestDriver : MonoBehaviour
 		["quake"] = ArsenalIds.Quake, ["storm"] = ArsenalIds.Storm, ["summon"] = ArsenalIds.Summon
 	};
 
-	internal static string bi(Vector2 v) =>
+	internal static string Coords(Vector2 v) =>
 		v.x.ToString("0.###", CultureInfo.InvariantCulture) + "," + v.y.ToString("0.###", CultureInfo.InvariantCulture);
 
 	/// <summary>
@@ -107,8 +107,8 @@ public partial class TestDriver : MonoBehaviour
 	/// <summary>Rewired buttons the command file can hold down.</summary>
 	private static int ParseButton(string s) => s switch
 	{
-		"jump" => 2, "shoot" => 3, "super" or "ex" => 4,
-		"switch" => 5, "lock" => 6, "dash" => 7,
+		"jump" => Actions.Jump, "shoot" => Actions.Shoot, "super" or "ex" => Actions.Super,
+		"switch" => 5, "lock" => Actions.Lock, "dash" => Actions.Dash,
 		"pause" => 8, "accept" => 13, "cancel" => 14,
 		"equip" => 15, "up" => 16, "left" => 18,
 		"down" => 19, "right" => 20,

@@ -96,5 +96,5 @@ public static class VirtualInput
 		buttons.TryGetValue(b, out var st) ? st.released >= 0f && Time.unscaledTime - st.released < 0.03f : (bool?)null;
 
 	public static float? GetAxis(int a) =>
-		Time.unscaledTime < axisUntil ? (a == 0 ? axis.x : a == 1 ? axis.y : 0f) : (float?)null;
+		Time.unscaledTime < axisUntil ? (a == Actions.MoveX ? axis.x : a == Actions.MoveY ? axis.y : 0f) : (float?)null;
 }
