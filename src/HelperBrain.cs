@@ -14,7 +14,7 @@ namespace CupheadArsenal
         public const float DodgeSkill = 0.8f;
 
         private LevelPlayerController me;
-        private LevelPlayerController boss;
+        private LevelPlayerController summoner;
         private readonly VirtualPad pad = new VirtualPad();
         private int tapAction = -1;
         private float tapRelease;
@@ -31,7 +31,7 @@ namespace CupheadArsenal
         public void Init(LevelPlayerController me, LevelPlayerController summoner)
         {
             this.me = me;
-            boss = summoner;
+            this.summoner = summoner;
 
             // Her input now reads from this pad; OnDestroy drops the mapping.
             InputPatches.Sources[Helper.Input] = pad;
@@ -88,7 +88,7 @@ namespace CupheadArsenal
             Vector2 pos = me.center;
             var threat = BasicShot.Nearest(pos);
             // With the summoner gone or dead she keeps station around her own position.
-            Vector2 bossCenter = boss != null && !boss.IsDead ? (Vector2)boss.center : pos;
+            Vector2 summonerCenter = summoner != null && !summoner.IsDead ? (Vector2)summoner.center : pos;
 
             // Run before the other choices so a dodge can set duckTimer and dodgeLock in the same
             // step.
@@ -113,7 +113,7 @@ namespace CupheadArsenal
                 if (Random.value < .25f) desiredSide = -desiredSide;
                 if (Random.value < .12f) idleTimer = Random.Range(.3f, .7f);
             }
-            float target = bossCenter.x + desiredSide * 150;
+            float target = summonerCenter.x + desiredSide * 150;
             if (threat.HasValue && Mathf.Abs(threat.Value.x - target) < 300)
                 target = threat.Value.x + Mathf.Sign(pos.x - threat.Value.x + .01f) * 340;
             // Kept 60 inside each edge of the level.
