@@ -6,11 +6,7 @@ namespace CupheadArsenal;
 // on the blocked level, and for the helper's own player slot.
 public static class SummonGate
 {
-	private const Super Summon = ArsenalIds.Summon;
 	private const Levels ChaliceLevel = (Levels)1573044456;
-
-	// The helper's slot sits just past PlayerOne and PlayerTwo.
-	private const PlayerId HelperId = Helper.Id;
 
 	/// <summary>
 	/// Returns true when the summon super must be refused; any other super is never blocked,
@@ -18,9 +14,9 @@ public static class SummonGate
 	/// </summary>
 	public static bool Blocked(LevelPlayerController p, Super super)
 	{
-		return super == Summon &&
+		return super == ArsenalIds.Summon &&
 			(Helper.Alive || Level.Current == null
 				|| Level.Current.CurrentLevel == ChaliceLevel
-				|| p.id == HelperId);
+				|| p.id == Helper.Id);
 	}
 }
